@@ -1,0 +1,155 @@
+using System;
+using System.Diagnostics;
+using System.Linq;
+using System.IO;
+using System.Globalization;
+
+namespace ConsoleApp2
+{
+    class Program
+    {
+        static void Main()
+        {
+            string Annotationchar = "0";
+            string str1 = "0";
+            string poisonind = "0";
+            string[] FullStringsPower = new string[8] { "h2h", "sword", "dagger", "axe", "mace", "2hm", "2hw", "dw" };
+            string batloc = Directory.GetCurrentDirectory();
+            string[] filesinloc = Directory.GetFiles(batloc, "skysa*.*", SearchOption.AllDirectories);
+            foreach (var file in filesinloc)
+            {
+                
+                // Copies every match found in subfolders into the current folder, replacing any
+                // copy already there; files already in the current folder are left alone.
+                string filepath = batloc + "\\" + Path.GetFileName(file);
+                if (File.Exists(filepath) && file != filepath)
+                {
+                    File.Delete(filepath);
+                    File.Copy(file, filepath);
+                }
+                else
+                {
+                    if (file != filepath)
+                    {
+                        File.Copy(file, filepath, true);
+                    }
+                }
+            }
+
+
+
+
+            foreach (var targetFile in filesinloc)
+            {
+                if (targetFile.Contains("hkx"))
+                {
+                    string batdir = Directory.GetCurrentDirectory() + "\\Dump.bat";
+                    string filen = Path.GetFileName(targetFile);
+                    int strlength = filen.Length;
+                    // With the name ending in ".hkx", strlength - 6 is the character two places
+                    // before the dot and strlength - 5 (line 78) the one just before it, so names
+                    // shorter than six characters throw.
+                    if (filen.Contains("power") && filen[strlength - 6].ToString() == "1")
+                    {
+                        Annotationchar = "2";
+                    }
+                    else
+                    {
+                        if (filen.Contains("power"))
+                        {
+                            Annotationchar = "1";
+                        }
+                        else { Annotationchar = "0"; }
+                    }
+                    // When more than one weapon word appears in the name, the last match in the
+                    // array order wins, so "2hm" or "dw" outrank the earlier entries.
+                    foreach (String weaptype in FullStringsPower)
+
+                    {
+                        if (filen.Contains(weaptype))
+                        {
+                            str1 = Array.FindIndex(FullStringsPower, row => row.Contains(weaptype)).ToString();
+                        }
+                    }
+                    if (filen.Contains("h2h") && Annotationchar == "0")
+                    {
+                        str1 = "";
+                        Annotationchar = "";
+                    }
+                    if (filen.Contains("h2h"))
+                    { str1 = ""; }
+                    poisonind = filen[strlength - 5].ToString();
+                    // Any name containing "10" without "power" gets poison digit 0 and annotation
+                    // digit 1, overriding both earlier choices.
+                    if (filen.Contains("10") && !filen.Contains("power"))
+                    {
+                        poisonind = "0";
+                        Annotationchar = "1";
+                    }
+                    // The dump is expected at skysa$ plus weapon index, annotation digit and
+                    // poison digit; for "skysa_sword_power1.hkx" that is index 1, digit 2 and
+                    // poison '1', giving "skysa$121.txt". For h2h files the index is blank.
+                    string txt1 = "skysa$" + str1 + Annotationchar + poisonind + ".txt";
+
+                    File.Delete(batdir);
+                    // Percent signs are doubled because cmd would otherwise read them as variable
+                    // references inside the batch file.
+                    File.AppendAllText("Dump.bat", "hkanno.exe dump \"" + filen.Replace("%", "%%") + "\"");
+                    Process test = new Process();
+                    test.StartInfo.FileName = batdir;
+                    test.StartInfo.WorkingDirectory = Directory.GetCurrentDirectory();
+                    test.Start();
+                    Console.WriteLine("proc started");
+                    test.WaitForExit();
+                    Console.WriteLine("proc exit");
+                    test.Kill();
+                    string[] lines = File.ReadAllLines(txt1);
+                    // Drops the last line, then line 98 drops the first two, leaving only the
+                    // annotation lines; a dump with fewer than three lines ends up empty.
+                    lines = lines.Take(lines.Length - 1).ToArray();
+                    lines = lines.Skip(2).ToArray();
+                    File.Delete("skysa$" + str1 + Annotationchar + poisonind + ".txt");
+                    File.WriteAllLines(txt1, lines);
+                    string[] lines2 = File.ReadAllLines(txt1);
+                    foreach (var line in lines2)
+                    {
+                        if (line.Length > 1)
+                        {
+                            var liness = line.Split(" ");
+                            // Each note line needs at least four space-separated fields with
+                            // fields 1 to 3 in invariant-culture number format; the casts truncate
+                            // toward zero, so 12.9 becomes 12.
+                            float aframes1 = float.Parse(liness[1], CultureInfo.InvariantCulture.NumberFormat);
+                            Console.WriteLine(targetFile);
+                            Console.WriteLine(txt1);
+                            Console.WriteLine(liness[0]);
+                            Console.WriteLine(liness[1]);
+                            Console.WriteLine(liness[2]);
+                            float aframes2 = float.Parse(liness[3], CultureInfo.InvariantCulture.NumberFormat);
+                            float aframex = float.Parse(liness[2], CultureInfo.InvariantCulture.NumberFormat);
+                            // anno.txt is only appended to, so lines build up across every file
+                            // processed in this run.
+                            File.AppendAllText("anno.txt", liness[0] + " animmotion " + ((int)aframes1).ToString() + " " + ((int)aframex).ToString() + " " + ((int)aframes2).ToString() + Environment.NewLine);
+                            Console.WriteLine("anno.txt", liness[0] + " animmotion " + ((int)aframes1).ToString() + " " + ((int)aframex).ToString() + " " + ((int)aframes2).ToString() + Environment.NewLine);
+                        }
+                        if (File.Exists("Conversion.bat"))
+                        { File.Delete("Conversion.bat"); }
+
+                        const string q1 = "\"";
+                        const string arg = "%1";
+                        File.AppendAllText("Conversion.bat", "hkanno.exe update -i anno.txt " + q1 + arg + q1 + " " + q1 + filen.Replace("%", "%%") + q1);
+                        Console.WriteLine("Conversion.bat", "hkanno.exe update -i anno.txt " + q1 + arg + q1 + " " + filen);
+                        Process proc = new Process();
+                        proc.StartInfo.FileName = "Conversion.bat";
+                        proc.Start();
+                        proc.WaitForExit();
+                        proc.Kill();
+                    }
+                }
+            }
+            File.Delete("Dump.bat");
+            // Leaves Dump.bat in its general form, taking the file name as its first argument.
+            File.AppendAllText("Dump.bat", "hkanno.exe dump \"%~1\"");
+        }
+    }
+}
