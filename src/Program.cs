@@ -21,7 +21,7 @@ namespace ConsoleApp2
                 
                 // Copies every match found in subfolders into the current folder, replacing any
                 // copy already there; files already in the current folder are left alone.
-                string filepath = batloc + "\\" + Path.GetFileName(file);
+                string filepath = Path.Combine(batloc, Path.GetFileName(file));
                 if (File.Exists(filepath) && file != filepath)
                 {
                     File.Delete(filepath);
@@ -43,7 +43,7 @@ namespace ConsoleApp2
             {
                 if (targetFile.Contains("hkx"))
                 {
-                    string batdir = Directory.GetCurrentDirectory() + "\\Dump.bat";
+                    string batdir = Path.Combine(Directory.GetCurrentDirectory(), "Dump.bat");
                     string filen = Path.GetFileName(targetFile);
                     int strlength = filen.Length;
                     // With the name ending in ".hkx", strlength - 6 is the character two places
@@ -96,7 +96,8 @@ namespace ConsoleApp2
                     // references inside the batch file.
                     File.AppendAllText("Dump.bat", "hkanno.exe dump \"" + filen.Replace("%", "%%") + "\"");
                     Process test = new Process();
-                    test.StartInfo.FileName = batdir;
+                    test.StartInfo.FileName = "cmd.exe";
+                    test.StartInfo.Arguments = "/c \"" + batdir + "\"";
                     test.StartInfo.WorkingDirectory = Directory.GetCurrentDirectory();
                     test.Start();
                     Console.WriteLine("proc started");
@@ -127,8 +128,8 @@ namespace ConsoleApp2
                             Console.WriteLine(liness[2]);
                             float aframes2 = float.Parse(liness[3], CultureInfo.InvariantCulture.NumberFormat);
                             float aframex = float.Parse(liness[2], CultureInfo.InvariantCulture.NumberFormat);
-                            // anno.txt is only appended to, so lines build up across every file
-                            // processed in this run.
+                            // anno.txt is only appended to here; each dump first refills it with
+                            // this animation's own annotations.
                             File.AppendAllText("anno.txt", liness[0] + " animmotion " + ((int)aframes1).ToString() + " " + ((int)aframex).ToString() + " " + ((int)aframes2).ToString() + Environment.NewLine);
                             Console.WriteLine("anno.txt", liness[0] + " animmotion " + ((int)aframes1).ToString() + " " + ((int)aframex).ToString() + " " + ((int)aframes2).ToString() + Environment.NewLine);
                         }
@@ -140,7 +141,8 @@ namespace ConsoleApp2
                         File.AppendAllText("Conversion.bat", "hkanno.exe update -i anno.txt " + q1 + arg + q1 + " " + q1 + filen.Replace("%", "%%") + q1);
                         Console.WriteLine("Conversion.bat", "hkanno.exe update -i anno.txt " + q1 + arg + q1 + " " + filen);
                         Process proc = new Process();
-                        proc.StartInfo.FileName = "Conversion.bat";
+                        proc.StartInfo.FileName = "cmd.exe";
+                        proc.StartInfo.Arguments = "/c Conversion.bat";
                         proc.Start();
                         proc.WaitForExit();
                         proc.Kill();
