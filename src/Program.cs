@@ -39,9 +39,9 @@ namespace ConsoleApp2
 
 
 
-            foreach (var targetFile in filesinloc)
+            foreach (var targetFile in filesinloc.DistinctBy(Path.GetFileName))
             {
-                if (targetFile.Contains("hkx"))
+                if (Path.GetFileName(targetFile).Contains("hkx"))
                 {
                     string batdir = Path.Combine(Directory.GetCurrentDirectory(), "Dump.bat");
                     string filen = Path.GetFileName(targetFile);
@@ -61,6 +61,7 @@ namespace ConsoleApp2
                         }
                         else { Annotationchar = "0"; }
                     }
+                    str1 = "0";
                     // When more than one weapon word appears in the name, the last match in the
                     // array order wins, so "2hm" or "dw" outrank the earlier entries.
                     foreach (String weaptype in FullStringsPower)
@@ -131,22 +132,22 @@ namespace ConsoleApp2
                             // anno.txt is only appended to here; each dump first refills it with
                             // this animation's own annotations.
                             File.AppendAllText("anno.txt", liness[0] + " animmotion " + ((int)aframes1).ToString() + " " + ((int)aframex).ToString() + " " + ((int)aframes2).ToString() + Environment.NewLine);
-                            Console.WriteLine("anno.txt", liness[0] + " animmotion " + ((int)aframes1).ToString() + " " + ((int)aframex).ToString() + " " + ((int)aframes2).ToString() + Environment.NewLine);
+                            Console.WriteLine("anno.txt {0}", liness[0] + " animmotion " + ((int)aframes1).ToString() + " " + ((int)aframex).ToString() + " " + ((int)aframes2).ToString() + Environment.NewLine);
                         }
-                        if (File.Exists("Conversion.bat"))
-                        { File.Delete("Conversion.bat"); }
-
-                        const string q1 = "\"";
-                        const string arg = "%1";
-                        File.AppendAllText("Conversion.bat", "hkanno.exe update -i anno.txt " + q1 + arg + q1 + " " + q1 + filen.Replace("%", "%%") + q1);
-                        Console.WriteLine("Conversion.bat", "hkanno.exe update -i anno.txt " + q1 + arg + q1 + " " + filen);
-                        Process proc = new Process();
-                        proc.StartInfo.FileName = "cmd.exe";
-                        proc.StartInfo.Arguments = "/c Conversion.bat";
-                        proc.Start();
-                        proc.WaitForExit();
-                        proc.Kill();
                     }
+                    if (File.Exists("Conversion.bat"))
+                    { File.Delete("Conversion.bat"); }
+
+                    const string q1 = "\"";
+                    const string arg = "%1";
+                    File.AppendAllText("Conversion.bat", "hkanno.exe update -i anno.txt " + q1 + arg + q1 + " " + q1 + filen.Replace("%", "%%") + q1);
+                    Console.WriteLine("Conversion.bat {0}", "hkanno.exe update -i anno.txt " + q1 + arg + q1 + " " + filen);
+                    Process proc = new Process();
+                    proc.StartInfo.FileName = "cmd.exe";
+                    proc.StartInfo.Arguments = "/c Conversion.bat";
+                    proc.Start();
+                    proc.WaitForExit();
+                    proc.Kill();
                 }
             }
             File.Delete("Dump.bat");

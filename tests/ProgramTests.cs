@@ -44,12 +44,12 @@ namespace ConsoleApp2.Tests
         }
 
         [Fact]
-        public void Gather_CopiesSubfolderFilesAndUpdatesTheCopy()
+        public void Gather_CopiesSubfolderFilesOverTheFolderCopyAndUpdatesItOnce()
         {
-            string folder = Run(("sub/skysa_dagger3.hkx", "0.1 hit\n"), ("sub/skysa$203.txt", "h\nh\n0.5 1 2 3\nend\n"));
-            Assert.True(File.Exists(Path.Combine(folder, "skysa$203.txt")));
+            string folder = Run(("skysa_dagger3.hkx", "old\n"), ("hkx/skysa_dagger3.hkx", "0.1 hit\n"), ("hkx/skysa$203.txt", "h\nh\n0.5 1 2 3\nend\n"));
+            Assert.Equal(new[] { "0.5 1 2 3" }, File.ReadAllLines(Path.Combine(folder, "skysa$203.txt")));
             Assert.Equal(new[] { "0.1 hit", "0.5 animmotion 1 2 3" }, File.ReadAllLines(Path.Combine(folder, "skysa_dagger3.hkx")));
-            Assert.Equal("0.1 hit\n", File.ReadAllText(Path.Combine(folder, "sub", "skysa_dagger3.hkx")));
+            Assert.Equal("0.1 hit\n", File.ReadAllText(Path.Combine(folder, "hkx", "skysa_dagger3.hkx")));
         }
 
         [Theory]
@@ -64,6 +64,15 @@ namespace ConsoleApp2.Tests
         {
             string folder = Run((animation, ""), (motion, "h\nh\n0.5 1 2 3\nend\n"));
             Assert.Equal("0.5 animmotion 1 2 3", File.ReadAllText(Path.Combine(folder, animation)).Trim());
+        }
+
+        // Subfolder files come after the folder's own, so the name without a weapon word is taken second.
+        [Fact]
+        public void NameRules_NameWithoutWeaponWordAfterOneWithIt_TakesIndexZero()
+        {
+            string folder = Run(("skysa_sword1.hkx", ""), ("skysa$101.txt", "h\nh\n0.5 1 2 3\nend\n"),
+                ("sub/skysa_bow3.hkx", ""), ("skysa$003.txt", "h\nh\n0.7 7 8 9\nend\n"));
+            Assert.Equal("0.7 animmotion 7 8 9", File.ReadAllText(Path.Combine(folder, "skysa_bow3.hkx")).Trim());
         }
     }
 }
