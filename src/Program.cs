@@ -11,9 +11,9 @@ namespace ConsoleApp2
         static void Main()
         {
             string Annotationchar = "0";
-            string str1 = "0";
+            string weaponIndex = "0";
             string poisonind = "0";
-            string[] FullStringsPower = new string[8] { "h2h", "sword", "dagger", "axe", "mace", "2hm", "2hw", "dw" };
+            string[] weaponTypes = new string[8] { "h2h", "sword", "dagger", "axe", "mace", "2hm", "2hw", "dw" };
             string batloc = Directory.GetCurrentDirectory();
             string[] filesinloc = Directory.GetFiles(batloc, "skysa*.*", SearchOption.AllDirectories);
             foreach (var file in filesinloc)
@@ -43,7 +43,7 @@ namespace ConsoleApp2
             {
                 if (Path.GetFileName(targetFile).Contains("hkx"))
                 {
-                    string batdir = Path.Combine(Directory.GetCurrentDirectory(), "Dump.bat");
+                    string dumpBatPath = Path.Combine(Directory.GetCurrentDirectory(), "Dump.bat");
                     string filen = Path.GetFileName(targetFile);
                     int strlength = filen.Length;
                     // With the name ending in ".hkx", strlength - 6 is the character two places
@@ -61,24 +61,24 @@ namespace ConsoleApp2
                         }
                         else { Annotationchar = "0"; }
                     }
-                    str1 = "0";
+                    weaponIndex = "0";
                     // When more than one weapon word appears in the name, the last match in the
                     // array order wins, so "2hm" or "dw" outrank the earlier entries.
-                    foreach (String weaptype in FullStringsPower)
+                    foreach (String weaptype in weaponTypes)
 
                     {
                         if (filen.Contains(weaptype))
                         {
-                            str1 = Array.FindIndex(FullStringsPower, row => row.Contains(weaptype)).ToString();
+                            weaponIndex = Array.FindIndex(weaponTypes, row => row.Contains(weaptype)).ToString();
                         }
                     }
                     if (filen.Contains("h2h") && Annotationchar == "0")
                     {
-                        str1 = "";
+                        weaponIndex = "";
                         Annotationchar = "";
                     }
                     if (filen.Contains("h2h"))
-                    { str1 = ""; }
+                    { weaponIndex = ""; }
                     poisonind = filen[strlength - 5].ToString();
                     // Any name containing "10" without "power" gets poison digit 0 and annotation
                     // digit 1, overriding both earlier choices.
@@ -90,58 +90,58 @@ namespace ConsoleApp2
                     // The dump is expected at skysa$ plus weapon index, annotation digit and
                     // poison digit; for "skysa_sword_power1.hkx" that is index 1, digit 2 and
                     // poison '1', giving "skysa$121.txt". For h2h files the index is blank.
-                    string txt1 = "skysa$" + str1 + Annotationchar + poisonind + ".txt";
+                    string motionFile = "skysa$" + weaponIndex + Annotationchar + poisonind + ".txt";
 
-                    File.Delete(batdir);
+                    File.Delete(dumpBatPath);
                     // Percent signs are doubled because cmd would otherwise read them as variable
                     // references inside the batch file.
                     File.AppendAllText("Dump.bat", "hkanno.exe dump \"" + filen.Replace("%", "%%") + "\"");
-                    Process test = new Process();
-                    test.StartInfo.FileName = "cmd.exe";
-                    test.StartInfo.Arguments = "/c \"" + batdir + "\"";
-                    test.StartInfo.WorkingDirectory = Directory.GetCurrentDirectory();
-                    test.Start();
+                    Process dump = new Process();
+                    dump.StartInfo.FileName = "cmd.exe";
+                    dump.StartInfo.Arguments = "/c \"" + dumpBatPath + "\"";
+                    dump.StartInfo.WorkingDirectory = Directory.GetCurrentDirectory();
+                    dump.Start();
                     Console.WriteLine("proc started");
-                    test.WaitForExit();
+                    dump.WaitForExit();
                     Console.WriteLine("proc exit");
-                    test.Kill();
-                    string[] lines = File.ReadAllLines(txt1);
+                    dump.Kill();
+                    string[] lines = File.ReadAllLines(motionFile);
                     // Drops the last line, then line 98 drops the first two, leaving only the
                     // annotation lines; a dump with fewer than three lines ends up empty.
                     lines = lines.Take(lines.Length - 1).ToArray();
                     lines = lines.Skip(2).ToArray();
-                    File.Delete("skysa$" + str1 + Annotationchar + poisonind + ".txt");
-                    File.WriteAllLines(txt1, lines);
-                    string[] lines2 = File.ReadAllLines(txt1);
+                    File.Delete("skysa$" + weaponIndex + Annotationchar + poisonind + ".txt");
+                    File.WriteAllLines(motionFile, lines);
+                    string[] lines2 = File.ReadAllLines(motionFile);
                     foreach (var line in lines2)
                     {
                         if (line.Length > 1)
                         {
-                            var liness = line.Split(" ");
+                            var fields = line.Split(" ");
                             // Each note line needs at least four space-separated fields with
                             // fields 1 to 3 in invariant-culture number format; the casts truncate
                             // toward zero, so 12.9 becomes 12.
-                            float aframes1 = float.Parse(liness[1], CultureInfo.InvariantCulture.NumberFormat);
+                            float x = float.Parse(fields[1], CultureInfo.InvariantCulture.NumberFormat);
                             Console.WriteLine(targetFile);
-                            Console.WriteLine(txt1);
-                            Console.WriteLine(liness[0]);
-                            Console.WriteLine(liness[1]);
-                            Console.WriteLine(liness[2]);
-                            float aframes2 = float.Parse(liness[3], CultureInfo.InvariantCulture.NumberFormat);
-                            float aframex = float.Parse(liness[2], CultureInfo.InvariantCulture.NumberFormat);
+                            Console.WriteLine(motionFile);
+                            Console.WriteLine(fields[0]);
+                            Console.WriteLine(fields[1]);
+                            Console.WriteLine(fields[2]);
+                            float z = float.Parse(fields[3], CultureInfo.InvariantCulture.NumberFormat);
+                            float y = float.Parse(fields[2], CultureInfo.InvariantCulture.NumberFormat);
                             // anno.txt is only appended to here; each dump first refills it with
                             // this animation's own annotations.
-                            File.AppendAllText("anno.txt", liness[0] + " animmotion " + ((int)aframes1).ToString() + " " + ((int)aframex).ToString() + " " + ((int)aframes2).ToString() + Environment.NewLine);
-                            Console.WriteLine("anno.txt {0}", liness[0] + " animmotion " + ((int)aframes1).ToString() + " " + ((int)aframex).ToString() + " " + ((int)aframes2).ToString() + Environment.NewLine);
+                            File.AppendAllText("anno.txt", fields[0] + " animmotion " + ((int)x).ToString() + " " + ((int)y).ToString() + " " + ((int)z).ToString() + Environment.NewLine);
+                            Console.WriteLine("anno.txt {0}", fields[0] + " animmotion " + ((int)x).ToString() + " " + ((int)y).ToString() + " " + ((int)z).ToString() + Environment.NewLine);
                         }
                     }
                     if (File.Exists("Conversion.bat"))
                     { File.Delete("Conversion.bat"); }
 
-                    const string q1 = "\"";
+                    const string quote = "\"";
                     const string arg = "%1";
-                    File.AppendAllText("Conversion.bat", "hkanno.exe update -i anno.txt " + q1 + arg + q1 + " " + q1 + filen.Replace("%", "%%") + q1);
-                    Console.WriteLine("Conversion.bat {0}", "hkanno.exe update -i anno.txt " + q1 + arg + q1 + " " + filen);
+                    File.AppendAllText("Conversion.bat", "hkanno.exe update -i anno.txt " + quote + arg + quote + " " + quote + filen.Replace("%", "%%") + quote);
+                    Console.WriteLine("Conversion.bat {0}", "hkanno.exe update -i anno.txt " + quote + arg + quote + " " + filen);
                     Process proc = new Process();
                     proc.StartInfo.FileName = "cmd.exe";
                     proc.StartInfo.Arguments = "/c Conversion.bat";
