@@ -47,7 +47,7 @@ namespace ConsoleApp2
                     string filen = Path.GetFileName(targetFile);
                     int strlength = filen.Length;
                     // With the name ending in ".hkx", strlength - 6 is the character two places
-                    // before the dot and strlength - 5 (line 78) the one just before it, so names
+                    // before the dot and strlength - 5 the one just before it, so names
                     // shorter than six characters throw.
                     if (filen.Contains("power") && filen[strlength - 6].ToString() == "1")
                     {
@@ -88,7 +88,7 @@ namespace ConsoleApp2
                         Annotationchar = "1";
                     }
                     // The dump is expected at skysa$ plus weapon index, annotation digit and
-                    // poison digit; for "skysa_sword_power1.hkx" that is index 1, digit 2 and
+                    // poison digit; for "skysa_sword_power11.hkx" that is index 1, digit 2 and
                     // poison '1', giving "skysa$121.txt". For h2h files the index is blank.
                     string motionFile = "skysa$" + weaponIndex + Annotationchar + poisonind + ".txt";
 
@@ -106,11 +106,11 @@ namespace ConsoleApp2
                     Console.WriteLine("proc exit");
                     dump.Kill();
                     string[] lines = File.ReadAllLines(motionFile);
-                    // Drops the last line, then line 98 drops the first two, leaving only the
+                    // Drops the last line, then the first two, leaving only the
                     // annotation lines; a dump with fewer than three lines ends up empty.
                     lines = lines.Take(lines.Length - 1).ToArray();
                     lines = lines.Skip(2).ToArray();
-                    File.Delete("skysa$" + weaponIndex + Annotationchar + poisonind + ".txt");
+                    File.Delete(motionFile);
                     File.WriteAllLines(motionFile, lines);
                     string[] lines2 = File.ReadAllLines(motionFile);
                     foreach (var line in lines2)
